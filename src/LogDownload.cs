@@ -178,10 +178,10 @@ namespace Garvevex.DeviceActions
 			// The default output path begins with a backslash, so it is rooted at the top of the
 			// current drive rather than relative to the working directory.
 			outputFile = "\\ssp.txt";
-			// With tick 0 (DateTime.MinValue) as the default start and the time of construction as
+			// With DateTime.MinValue as the default start and the time of construction as
 			// the default end, the range covers everything logged up to when this object was
 			// created.
-			startTime = new DateTime(0);
+			startTime = DateTime.MinValue;
 			// This is fixed when the object is built, not when Start is called; entries logged
 			// after construction fall outside the range unless EndTime is set again.
 			endTime = DateTime.Now;	

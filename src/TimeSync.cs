@@ -128,7 +128,7 @@ namespace Garvevex.DeviceActions
 		{
 			InitStateVars();
 			// A zero offset means remote times are used unchanged until one is set.
-			localTimeOffset = new TimeSpan(0);
+			localTimeOffset = TimeSpan.Zero;
 		}
 
 		protected TimeSpan localTimeOffset;
